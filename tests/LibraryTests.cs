@@ -158,6 +158,13 @@ namespace Lorlarix.Tests
             [IsValidVIN] public string Vin { get; set; }
         }
 
+        class Contact
+        {
+            [IsValidPhone] public string Phone { get; set; }
+            [IsValidTollFree] public string TollFree { get; set; }
+            [IsValidName] public string Name { get; set; }
+        }
+
         static List<string> Invalid(object model)
         {
             var results = new List<ValidationResult>();
@@ -170,6 +177,31 @@ namespace Lorlarix.Tests
         {
             Assert.Empty(Invalid(new Person { Email = "jane@example.com", Vin = "1M8GDM9AXKP042788" }));
             Assert.Equal(new[] { "Email", "Vin" }, Invalid(new Person { Email = "jane", Vin = "1M8GDM9AIKP042788" }));
+        }
+
+        [Fact]
+        public void IsValidPhoneTakesNorthAmericanNumbers()
+        {
+            Assert.Empty(Invalid(new Contact { Phone = "1 (212) 555-0123" }));
+            Assert.Empty(Invalid(new Contact { Phone = "212.555.0123" }));
+            Assert.Equal(new[] { "Phone" }, Invalid(new Contact { Phone = "hello" }));
+            Assert.Equal(new[] { "Phone" }, Invalid(new Contact { Phone = "(112) 555-0123" }));
+            Assert.Equal(new[] { "Phone" }, Invalid(new Contact { Phone = "212-055-0123" }));
+        }
+
+        [Fact]
+        public void IsValidTollFreeTakesTollFreeAreaCodesOnly()
+        {
+            Assert.Empty(Invalid(new Contact { TollFree = "1-800-555-0123" }));
+            Assert.Equal(new[] { "TollFree" }, Invalid(new Contact { TollFree = "(212) 555-0123" }));
+        }
+
+        [Fact]
+        public void IsValidNameTakesLettersWithSingleSeparators()
+        {
+            Assert.Empty(Invalid(new Contact { Name = "Zoë O'Brien-Smith" }));
+            Assert.Equal(new[] { "Name" }, Invalid(new Contact { Name = "R2  D2" }));
+            Assert.Equal(new[] { "Name" }, Invalid(new Contact { Name = " " }));
         }
 
         #endregion

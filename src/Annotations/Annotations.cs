@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Net.Mail;
+using System.Text.RegularExpressions;
 using System.Web;
 
 namespace Lorlarix.Annotations
@@ -34,7 +35,17 @@ namespace Lorlarix.Annotations
     {
         public override bool IsValid(object value)
         {
-            return true;            
+            return IsPhone(value, @"[2-9]\d\d");
+        }
+
+        /// <summary>
+        /// North American number: optional leading 1, area code, exchange not starting with 0 or 1, four digits.
+        /// </summary>
+        internal static bool IsPhone(object value, string areaCode)
+        {
+            if (value == null) return true; // if null, let required handle validation.
+            return Regex.IsMatch(value.ToString(),
+                @"^(1[ .-]?)?(\(" + areaCode + @"\)|" + areaCode + @")[ .-]?[2-9]\d\d[ .-]?\d{4}$");
         }
     }
 
@@ -42,7 +53,7 @@ namespace Lorlarix.Annotations
     {
         public override bool IsValid(object value)
         {
-            return true;
+            return IsValidPhone.IsPhone(value, "8(00|33|44|55|66|77|88)");
         }
     }
 
@@ -50,7 +61,8 @@ namespace Lorlarix.Annotations
     {
         public override bool IsValid(object value)
         {
-            return true;            
+            if (value == null) return true; // if null, let required handle validation.
+            return Regex.IsMatch(value.ToString(), @"^\p{L}+([ '.-]\p{L}+)*$");
         }
     }
 }
