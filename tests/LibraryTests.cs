@@ -126,6 +126,12 @@ namespace Lorlarix.Tests
             Assert.Equal("http://x/a.png", query.responseData.results.Single().url);
         }
 
+        [Fact]
+        public void DownloadFileIsFalseWhereNothingAnswers()
+        {
+            Assert.False(Web.DownloadFile("http://127.0.0.1:" + FtpServer.FreePort() + "/a.png", Path.GetTempFileName()));
+        }
+
         #endregion
 
         #region GoogleImage
