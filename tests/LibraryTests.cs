@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Lorlarix.Annotations;
@@ -26,6 +27,7 @@ namespace Lorlarix.Tests
         [Fact]
         public void ToFriendlyDistanceGivesFeetUnderAMileAndMilesOver()
         {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             Assert.Equal("2,640 feet", Misc.ToFriendlyDistance(0.5));
             Assert.Equal("1,234 miles", Misc.ToFriendlyDistance(1234.4));
         }
