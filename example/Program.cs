@@ -2,7 +2,6 @@ using System;
 using System.Configuration;
 using System.Drawing;
 using System.IO;
-using Lorlarix;
 
 namespace Lorlarix.Example
 {

@@ -14,17 +14,16 @@ namespace Lorlarix.Tests
     /// </summary>
     public sealed class FtpServer : IDisposable
     {
-        public readonly string Folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         public readonly string Address;
         readonly Process process;
 
         public FtpServer()
         {
-            Directory.CreateDirectory(Folder);
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
             int port = FreePort();
             Address = "ftp://127.0.0.1:" + port + "/";
             var start = new ProcessStartInfo("/usr/bin/python3",
-                "-m pyftpdlib -i 127.0.0.1 -p " + port + " -w -u tester -P secret -d " + Folder)
+                "-m pyftpdlib -i 127.0.0.1 -p " + port + " -w -u tester -P secret -d " + folder)
             { UseShellExecute = false, RedirectStandardError = true };
             process = Process.Start(start);
             process.BeginErrorReadLine();
@@ -40,7 +39,7 @@ namespace Lorlarix.Tests
             return port;
         }
 
-        public static void WaitForPort(int port)
+        static void WaitForPort(int port)
         {
             for (int i = 0; ; i++)
             {

@@ -83,6 +83,7 @@ namespace Lorlarix.Stubs
         {
             string[] terms = query["q"].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             // (cc_a|cc_b).-(cc_c): wanted rights before ".-", unwanted after
+            string host = new Uri(self).Authority;
             string[] rights = (query["as_rights"] ?? "").Replace("(", "").Replace(")", "").Replace("cc_", "").Split(new[] { ".-" }, StringSplitOptions.None);
             var results = File.ReadAllLines(Path.Combine(Folder, "catalogue.txt")).Skip(1)
                 .Select((line, id) => new { id, e = line.Split(',') })
@@ -94,7 +95,7 @@ namespace Lorlarix.Stubs
                 .Select(x => string.Format(
                     "{{\"GsearchResultClass\":\"GimageSearch\",\"imageId\":\"{0}\",\"width\":\"{1}\",\"height\":\"{2}\",\"title\":\"{3}\",\"titleNoFormatting\":\"{3}\"," +
                     "\"url\":\"{4}\",\"unescapedUrl\":\"{4}\",\"visibleUrl\":\"{5}\"}}",
-                    x.id, x.e[2], x.e[3], x.e[1], self + "images/" + x.e[0], new Uri(self).Authority));
+                    x.id, x.e[2], x.e[3], x.e[1], self + "images/" + x.e[0], host));
             return "{\"responseData\":{\"results\":[" + string.Join(",", results) + "]},\"responseDetails\":null,\"responseStatus\":\"200\"}";
         }
 
