@@ -75,7 +75,7 @@ namespace Lorlarix
                 request.UsePassive = false;
                 using (FtpWebResponse response = (FtpWebResponse)request.GetResponse())
                 using (Stream stream = response.GetResponseStream())
-                using (FileStream file = new FileStream(savePath, FileMode.Create))
+                using (FileStream file = new FileStream(savePath, overwrite ? FileMode.Create : FileMode.CreateNew))
                 {
                     int bufferSize = 2048; int readCount;
                     byte[] buffer = new byte[bufferSize];

@@ -60,7 +60,7 @@ namespace Lorlarix
         {
             List<string> queryStrings = new List<string>();
             // query terms
-            queryStrings.Add("q=" + searchTerms.Replace(" ", "+").ToLower());
+            queryStrings.Add("q=" + System.Web.HttpUtility.UrlEncode(searchTerms.ToLower()));
             // rsz = size of return.  8 is max.  https://developers.google.com/image-search/v1/jsondevguide#json_wrapping_result_cursors_and_searchcomplete
             queryStrings.Add("rsz=8");
             // index to start
@@ -78,6 +78,8 @@ namespace Lorlarix
             {
                 if (rights.ToLower() == "commercialwithmodification")
                     rights = "(cc_publicdomain|cc_attribute|cc_sharealike).-(cc_noncommercial|cc_nonderived)";
+                else
+                    rights = "cc_" + rights;
                 queryStrings.Add("as_rights=" + rights.ToLower());
             }
             // size of images

@@ -191,6 +191,7 @@ namespace Lorlarix
             if (vin == null) return true; // if null, let required handle validation.
             vin = vin.ToUpper();
             if (vin.Trim().Length != 17) return false;
+            if (vin.Any(c => !"0123456789ABCDEFGHJKLMNPRSTUVWXYZ".Contains(c))) return false;
             var checkDigit = Misc.GetCheckDigit(vin);
             if (vin[8].ToString() != checkDigit) return false;
             return true;

@@ -14,9 +14,11 @@ namespace Lorlarix
     {
         public static string GetStringFromURI(string uri)
         {
-            WebClient wc = new WebClient();
-            var data = wc.DownloadData(uri);
-            return Encoding.ASCII.GetString(data);
+            using (WebClient wc = new WebClient())
+            {
+                var data = wc.DownloadData(uri);
+                return Encoding.UTF8.GetString(data);
+            }
         }
 
         public static bool DownloadFile(string uri, string filepath)
@@ -41,7 +43,7 @@ namespace Lorlarix
                 using (var ms = new MemoryStream())
                 {
                     ser.WriteObject(ms, o);
-                    return Encoding.Default.GetString(ms.ToArray());
+                    return Encoding.UTF8.GetString(ms.ToArray());
                 }
             }
             catch (Exception ex)

@@ -74,7 +74,7 @@ namespace Lorlarix.Tests
         public void UploadThenListAndDownloadTheSameBytes()
         {
             var ftp = new FTPManager(server.Address, "tester", "secret");
-            string local = Path.GetTempFileName(), back = Path.GetTempFileName();
+            string local = Path.GetTempFileName(), back = Path.Combine(Path.GetTempPath(), Misc.GetNewGUIDString());
             Misc.CreateFile(local, 5, true);
             ftp.Upload(local);
             var info = new FileInfo(Path.GetTempFileName());
@@ -83,7 +83,9 @@ namespace Lorlarix.Tests
             Assert.Equal(new[] { Path.GetFileName(local), info.Name }.OrderBy(n => n), ftp.GetFileList("").OrderBy(n => n));
             ftp.Download(back, Path.GetFileName(local));
             Assert.Equal(File.ReadAllBytes(local), File.ReadAllBytes(back));
-            ftp.Download(back, info.Name);
+            Assert.Throws<IOException>(() => ftp.Download(back, info.Name));
+            Assert.Equal(File.ReadAllBytes(local), File.ReadAllBytes(back));
+            ftp.Download(back, info.Name, true);
             Assert.Equal("second file", File.ReadAllText(back));
         }
 

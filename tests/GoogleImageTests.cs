@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Lorlarix.Stubs;
 using Xunit;
@@ -63,7 +64,10 @@ namespace Lorlarix.Tests
         {
             string url = GoogleImage.GetImages("apple", 1, color: "red").Single().url;
             byte[] image = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "images", "red.png"));
-            Assert.Equal(image.Length, Web.GetStringFromURI(url).Length);
+            Assert.Equal(Encoding.UTF8.GetString(image), Web.GetStringFromURI(url));
+            string text = Path.GetTempFileName();
+            File.WriteAllText(text, "rote Blüte");
+            Assert.Equal("rote Blüte", Web.GetStringFromURI(new Uri(text).AbsoluteUri));
             string saved = Path.GetTempFileName();
             Assert.True(Web.DownloadFile(url, saved));
             Assert.Equal(image, File.ReadAllBytes(saved));

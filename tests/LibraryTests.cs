@@ -81,6 +81,7 @@ namespace Lorlarix.Tests
             Assert.True(Misc.IsVINValid("1M8GDM9AXKP042788"));
             Assert.False(Misc.IsVINValid("1M8GDM9A1KP042788"));
             Assert.False(Misc.IsVINValid("1M8GDM9AXKP04278"));
+            Assert.False(Misc.IsVINValid("IM8GDM9AXKP042788"));
             Assert.True(Misc.IsVINValid(null));
         }
 
@@ -123,6 +124,7 @@ namespace Lorlarix.Tests
             string json = Web.SerializeJSON(image);
             Assert.Contains("\"title\":\"red flower\"", json);
             Assert.Equal("120", Web.DeserializeJSON<GoogleImageObject>(json).width);
+            Assert.Contains("\"title\":\"rote Blüte\"", Web.SerializeJSON(new GoogleImageObject { title = "rote Blüte" }));
             var query = Web.DeserializeJSON<GoogleImageQuery>(
                 "{\"responseData\":{\"results\":[{\"url\":\"http://x/a.png\"}]},\"responseStatus\":\"200\"}");
             Assert.Equal("http://x/a.png", query.responseData.results.Single().url);
@@ -142,9 +144,11 @@ namespace Lorlarix.Tests
         public void GetGoogleURIWritesTheOptions()
         {
             Assert.Equal(
-                "http://ajax.googleapis.com/ajax/services/search/images?v=1.0&q=red+apple&rsz=8&start=8&imgcolor=red&imgtype=photo&safe=off&as_rights=nonderived&imgsz=icon",
+                "http://ajax.googleapis.com/ajax/services/search/images?v=1.0&q=red+apple&rsz=8&start=8&imgcolor=red&imgtype=photo&safe=off&as_rights=cc_nonderived&imgsz=icon",
                 GoogleImage.GetGoogleURI("Red Apple", 8, "Red", "photo", "off", "nonderived", "icon"));
             string expanded = GoogleImage.GetGoogleURI("apple", 0, "any", "any", "moderate", "commercialwithmodification", "reasonable");
+            Assert.EndsWith("?v=1.0&q=fish+%26+chips&rsz=8&start=0&safe=off&as_rights=cc_publicdomain",
+                GoogleImage.GetGoogleURI("Fish & Chips", 0, "any", "any", "off", "publicdomain", "any"));
             Assert.EndsWith("&safe=moderate&as_rights=(cc_publicdomain|cc_attribute|cc_sharealike).-(cc_noncommercial|cc_nonderived)&imgsz=medium|large|xlarge", expanded);
         }
 
