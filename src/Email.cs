@@ -39,12 +39,14 @@ namespace Lorlarix
             try
             {
                 // create and configure message
-                MailMessage msg = new MailMessage(sender, recipient, subject, body);
-                msg.IsBodyHtml = true; 
-                // send message
-                var smtp = new SmtpClient();
-                smtp.UseDefaultCredentials = true;
-                smtp.Send(msg);
+                using (MailMessage msg = new MailMessage(sender, recipient, subject, body))
+                using (var smtp = new SmtpClient())
+                {
+                    msg.IsBodyHtml = true; 
+                    // send message
+                    smtp.UseDefaultCredentials = true;
+                    smtp.Send(msg);
+                }
                 return true;
             }
             catch (Exception)

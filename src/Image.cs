@@ -46,9 +46,11 @@ namespace Lorlarix
             try
             {
                 // crop image
-                bm = CropImage(bm, (double)width/(double)height);
-                // resize image
-                bm = ResizeImage(bm, width, height);
+                using (Bitmap cropped = CropImage(bm, (double)width/(double)height))
+                {
+                    // resize image
+                    bm = ResizeImage(cropped, width, height);
+                }
                 return bm;
             }
             catch (Exception ex) { throw ex; }            
@@ -99,7 +101,7 @@ namespace Lorlarix
         {
             if (Path.GetExtension(path).ToLower() == ".png" || Path.GetExtension(path).ToLower() == ".gif")
             {
-                bm.Save(path);
+                bm.Save(path, Path.GetExtension(path).ToLower() == ".png" ? ImageFormat.Png : ImageFormat.Gif);
                 FileInfo imageInfo = new FileInfo(path);
                 return imageInfo;
             }

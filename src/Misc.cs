@@ -70,7 +70,7 @@ namespace Lorlarix
                     Random random = new Random();
 
                     // Create output stream.
-                    using (FileStream output = File.OpenWrite(filename))
+                    using (FileStream output = File.Create(filename))
                     {
                         for (int i = 0; i < sizeInKb; ++i)
                         {
