@@ -147,9 +147,9 @@ namespace Lorlarix.Tests
                 "http://ajax.googleapis.com/ajax/services/search/images?v=1.0&q=red+apple&rsz=8&start=8&imgcolor=red&imgtype=photo&safe=off&as_rights=cc_nonderived&imgsz=icon",
                 GoogleImage.GetGoogleURI("Red Apple", 8, "Red", "photo", "off", "nonderived", "icon"));
             string expanded = GoogleImage.GetGoogleURI("apple", 0, "any", "any", "moderate", "commercialwithmodification", "reasonable");
+            Assert.EndsWith("&safe=moderate&as_rights=(cc_publicdomain|cc_attribute|cc_sharealike).-(cc_noncommercial|cc_nonderived)&imgsz=medium|large|xlarge", expanded);
             Assert.EndsWith("?v=1.0&q=fish+%26+chips&rsz=8&start=0&safe=off&as_rights=cc_publicdomain",
                 GoogleImage.GetGoogleURI("Fish & Chips", 0, "any", "any", "off", "publicdomain", "any"));
-            Assert.EndsWith("&safe=moderate&as_rights=(cc_publicdomain|cc_attribute|cc_sharealike).-(cc_noncommercial|cc_nonderived)&imgsz=medium|large|xlarge", expanded);
         }
 
         [Fact]
