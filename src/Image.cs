@@ -21,12 +21,12 @@ namespace Lorlarix
                 if (image.Height > image.Width)
                 {
                     height = maxSize;
-                    width = (int)Math.Floor((double)(image.Width * ((double)maxSize / (double)image.Height)));
+                    width = (int)Math.Floor(image.Width * ((double)maxSize / image.Height));
                 }
                 else
                 {
                     width = maxSize;
-                    height = (int)Math.Floor((double)(image.Height * ((double)maxSize / (double)image.Width)));
+                    height = (int)Math.Floor(image.Height * ((double)maxSize / image.Width));
                 }
 
                 // transform image
@@ -46,7 +46,7 @@ namespace Lorlarix
             try
             {
                 // crop image
-                using (Bitmap cropped = CropImage(bm, (double)width/(double)height))
+                using (Bitmap cropped = CropImage(bm, (double)width/height))
                 {
                     // resize image
                     bm = ResizeImage(cropped, width, height);
@@ -61,20 +61,20 @@ namespace Lorlarix
             try
             {                
                 Rectangle sourceRectangle = new Rectangle();
-                double sourceAspectRatio = (double)image.Width / (double)image.Height;
+                double sourceAspectRatio = (double)image.Width / image.Height;
                 if (sourceAspectRatio > aspectRatio)
                 {
                     sourceRectangle.Width = (int)Math.Round(aspectRatio * image.Height);
                     sourceRectangle.Height = image.Height;
                     sourceRectangle.Y = 0;
-                    sourceRectangle.X = (int)Math.Round(((double)image.Width - (double)sourceRectangle.Width) / 2);
+                    sourceRectangle.X = (int)Math.Round(((double)image.Width - sourceRectangle.Width) / 2);
                 }
                 else
                 {
                     sourceRectangle.Width = image.Width;
                     sourceRectangle.Height = (int)Math.Round(image.Width / aspectRatio);
                     sourceRectangle.X = 0;
-                    sourceRectangle.Y = (int)Math.Round(((double)image.Height - (double)sourceRectangle.Height) / 2);
+                    sourceRectangle.Y = (int)Math.Round(((double)image.Height - sourceRectangle.Height) / 2);
                 }
                 return image.Clone(sourceRectangle, image.PixelFormat);
                 

@@ -122,7 +122,7 @@ namespace Lorlarix
 
         private static int Transliterate(string c)
         {
-            c = c.ToString().ToUpper();
+            c = c.ToUpper();
             string t1 = "AJ1";
             string t2 = "BKS2";
             string t3 = "CLT3";
