@@ -17,7 +17,7 @@ namespace Lorlarix
         {
             try
             {
-                MailAddress address = new MailAddress(emailAddress);
+                new MailAddress(emailAddress);
                 return true;
             }
             catch

@@ -56,8 +56,7 @@ namespace Lorlarix
             }
             catch (Exception)
             {
-                results = null;
-                return results;            
+                return null;            
             }
         }
 

@@ -90,8 +90,7 @@ namespace Lorlarix
                 queryStrings.Add("imgsz=" + sizes.ToLower());
             }
             // format uri
-            string uri = "http://ajax.googleapis.com/ajax/services/search/images?v=1.0&" + string.Join("&", queryStrings.ToArray());
-            return uri;
+            return "http://ajax.googleapis.com/ajax/services/search/images?v=1.0&" + string.Join("&", queryStrings.ToArray());
         }
 
         public static bool IsValidParams(int count, string color, string type, string safe, string rights, string size)

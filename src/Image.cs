@@ -102,8 +102,7 @@ namespace Lorlarix
             if (Path.GetExtension(path).ToLower() == ".png" || Path.GetExtension(path).ToLower() == ".gif")
             {
                 bm.Save(path, Path.GetExtension(path).ToLower() == ".png" ? ImageFormat.Png : ImageFormat.Gif);
-                FileInfo imageInfo = new FileInfo(path);
-                return imageInfo;
+                return new FileInfo(path);
             }
             ImageCodecInfo jpgEncoder = Image.GetEncoderInfo("image/jpeg");
             System.Drawing.Imaging.Encoder qualityEncoder = System.Drawing.Imaging.Encoder.Quality;
@@ -111,8 +110,7 @@ namespace Lorlarix
             EncoderParameters encoderParameters = new EncoderParameters(1);
             encoderParameters.Param[0] = encoderParameter;            
             bm.Save(path, jpgEncoder, encoderParameters);
-            FileInfo fileInfo = new FileInfo(path);
-            return fileInfo;            
+            return new FileInfo(path);
         }
 
         private static ImageCodecInfo GetEncoderInfo(String mimeType)

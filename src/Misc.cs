@@ -111,8 +111,7 @@ namespace Lorlarix
                              * Math.Cos(toRadian(lat1)) 
                              * Math.Cos(toRadian(lat2)));
             double c = 2.0 * Math.Asin(Math.Min(1.0, Math.Sqrt(a)));
-            double distance = earthRadius * c;
-		    return distance;
+            return earthRadius * c;
         }
 
         private static double toRadian(double val)

@@ -44,8 +44,7 @@ namespace Lorlarix
                 sum += delta;
                 v1 += (v0 << 4 ^ v0 >> 5) + v0 ^ sum + key[(sum >> 11) & 3];
             }
-            ulong result = uint32UInt32ToUInt64(v0, v1);
-            return result;
+            return uint32UInt32ToUInt64(v0, v1);
         }
 
         public static ulong Decrypt(ulong value)
@@ -60,8 +59,7 @@ namespace Lorlarix
                 sum -= delta;
                 v0 -= (v1 << 4 ^ v1 >> 5) + v1 ^ sum + key[sum & 3];
             }
-            ulong result = uint32UInt32ToUInt64(v0, v1);
-            return result;
+            return uint32UInt32ToUInt64(v0, v1);
         }
 
         protected static Tuple<uint, uint> uint64ToUInt32UInt32(ulong value)
@@ -73,7 +71,7 @@ namespace Lorlarix
 
         protected static ulong uint32UInt32ToUInt64(uint high, uint low)
         {
-            return ((ulong)high << 32) ^ XTEA.upper_mask | low ^ XTEA.lower_mask; ;
+            return ((ulong)high << 32) ^ XTEA.upper_mask | low ^ XTEA.lower_mask;
         }
    }
 

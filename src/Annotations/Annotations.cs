@@ -12,7 +12,7 @@ namespace Lorlarix.Annotations
         {
             try
             {
-                MailAddress a = new MailAddress((String)value);
+                new MailAddress((String)value);
                 return true;
             }
             catch { return false; }
