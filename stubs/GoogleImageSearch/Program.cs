@@ -82,8 +82,8 @@ namespace Lorlarix.Stubs
         static string Search(NameValueCollection query, string self)
         {
             string[] terms = query["q"].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            // (cc_a|cc_b).-(cc_c): wanted rights before ".-", unwanted after
             string host = new Uri(self).Authority;
+            // (cc_a|cc_b).-(cc_c): wanted rights before ".-", unwanted after
             string[] rights = (query["as_rights"] ?? "").Replace("(", "").Replace(")", "").Replace("cc_", "").Split(new[] { ".-" }, StringSplitOptions.None);
             var results = File.ReadAllLines(Path.Combine(Folder, "catalogue.txt")).Skip(1)
                 .Select((line, id) => new { id, e = line.Split(',') })
