@@ -99,9 +99,10 @@ namespace Lorlarix
 
         public static FileInfo SaveBitmap(Bitmap bm, string path, long quality)
         {
-            if (Path.GetExtension(path).ToLower() == ".png" || Path.GetExtension(path).ToLower() == ".gif")
+            string extension = Path.GetExtension(path).ToLower();
+            if (extension == ".png" || extension == ".gif")
             {
-                bm.Save(path, Path.GetExtension(path).ToLower() == ".png" ? ImageFormat.Png : ImageFormat.Gif);
+                bm.Save(path, extension == ".png" ? ImageFormat.Png : ImageFormat.Gif);
                 return new FileInfo(path);
             }
             ImageCodecInfo jpgEncoder = Image.GetEncoderInfo("image/jpeg");
